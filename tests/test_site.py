@@ -1,4 +1,4 @@
-import html, os, re, signal, sqlite3, subprocess, time
+import html, mailbox, os, re, signal, sqlite3, subprocess, time
 
 import pytest
 import requests
@@ -66,3 +66,24 @@ def test_log_in(page, seller_page, buyer_page):
         response = post(browser, page, browser.get(URL + page), "Button1",
                         TextBox1=prefix + name, TextBox2=password + prefix + name)
         assert expected in (response.headers.get("Location", "") if expected[0] == "/" else response.text)
+
+
+@pytest.mark.parametrize("page", ["Visitor/Home.aspx", "Buyer/Home.aspx"])
+def test_password_recovery(page):
+    name = "recover" + page[0]
+    add_user(name, "buyer")
+    browser = requests.Session()
+    unknown = post(browser, page, browser.get(URL + page), "Button3", TextBox3="nobody@example.test")
+    assert "Please Enter Your Correct Email address" in unknown.text
+    question = post(browser, page, unknown, "Button3", TextBox3=name + "@example.test")
+    assert 'value="Pet?"' in question.text
+    mails = mailbox.Maildir(os.path.join(ROOT, "mail"), create=False)
+    before = set(mails.keys())
+    wrong = post(browser, page, question, "Button2", TextBox5="dog")
+    assert set(mails.keys()) == before
+    done = post(browser, page, wrong, "Button2", TextBox5="cat")
+    assert "Username & Password Send to your EmailId" in done.text
+    [key] = set(mails.keys()) - before
+    assert mails[key]["To"] == name + "@example.test"
+    body = mails[key].get_payload(decode=True).decode()
+    assert f"User name: {name}" in body and f"Password: pw-{name}" in body

@@ -87,10 +87,7 @@ public partial class Visitor : System.Web.UI.MasterPage
             msg.Body = FMailText.ToString();
             msg.IsBodyHtml = true;
             SmtpClient smt = new SmtpClient();
-            smt.Host = "smtp.gmail.com";
-            smt.Port = 587;
             smt.Credentials = new System.Net.NetworkCredential("accounts@mailer.example", "YOUR_SMTP_PASSWORD");
-            smt.EnableSsl = true;
             smt.Send(msg);
             str.Dispose();
            TextBox3.Text = "";
