@@ -27,8 +27,8 @@ def site():
 def add_user(name, role, status="active"):
     with sqlite3.connect(DB) as db:
         return db.execute("INSERT INTO users (username, password, email_id, user_role, status, seq_que, seq_ans)"
-                          " VALUES (?, 'pw-' || ?1, ?1 || '@example.test', ?, ?, 'Pet?', 'cat')",
-                          (name, role, status)).lastrowid
+                          " VALUES (?, ?, ?, ?, ?, 'Pet?', 'cat')",
+                          (name, "pw-" + name, name + "@example.test", role, status)).lastrowid
 
 
 def post(browser, page, response, button, **fields):
