@@ -89,7 +89,7 @@ public partial class MasterPage : System.Web.UI.MasterPage
             msg.Body = FMailText.ToString();
             msg.IsBodyHtml = true;
             SmtpClient smt = new SmtpClient();
-            smt.Credentials = new System.Net.NetworkCredential("accounts@mailer.example", "YOUR_SMTP_PASSWORD");
+            smt.Credentials = new System.Net.NetworkCredential("accounts@mailer.example", System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]);
             smt.Send(msg);
             str.Dispose();
             TextBox3.Text = "";
