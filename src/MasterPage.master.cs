@@ -76,8 +76,7 @@ public partial class MasterPage : System.Web.UI.MasterPage
         {
             StreamReader str = new StreamReader(Server.MapPath("Mail.htm"));
             string MailText = str.ReadToEnd();
-            string FMailText = "";
-            FMailText = MailText;
+            string FMailText = MailText;
             FMailText = FMailText.Replace("$$UName$$", dt.Rows[0]["username"].ToString());
             FMailText = FMailText.Replace("$$Password$$", dt.Rows[0]["password"].ToString());
             FMailText = FMailText.Replace("$$image$$", Server.MapPath("../images/logo.png").ToString());
