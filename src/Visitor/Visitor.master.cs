@@ -68,8 +68,7 @@ public partial class Visitor : System.Web.UI.MasterPage
     }
     protected void Button2_Click(object sender, EventArgs e)
     {
-        DataTable dt = new DataTable();
-        dt = (DataTable)Session["FData"];
+        DataTable dt = (DataTable)Session["FData"];
         if (TextBox5.Text == dt.Rows[0]["seq_ans"].ToString())
         {
             StreamReader str = new StreamReader(Server.MapPath("Mail.htm"));
@@ -101,8 +100,7 @@ public partial class Visitor : System.Web.UI.MasterPage
     protected void Button3_Click(object sender, EventArgs e)
     {
         AP.email = TextBox3.Text;
-        DataTable dt = new DataTable();
-        dt = AP.CheckEmail(AP);
+        DataTable dt = AP.CheckEmail(AP);
         Session["FData"] = dt;
         if (dt.Rows.Count > 0)
         {
